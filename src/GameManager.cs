@@ -9,6 +9,11 @@ using UnityEngine.UI;
 public class GameManager : MonoBehaviour
 {
     public static GameManager instance;
+
+    public static class GameState
+    {
+        public const int GAME = 1;
+    }
     
     [HeaderAttribute("Objects")]
     [SerializeField] private PlatformController platform;
