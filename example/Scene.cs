@@ -99,7 +99,6 @@ public class Scene
         var carousel = (RectTransform)Ui("Carousel", shopPanel.transform).transform;
         scene.Carousel = carousel;
         RectTransform[] boardPanels = { (RectTransform)Ui("OneBallBoards", carousel).transform, (RectTransform)Ui("TwoBallBoards", carousel).transform };
-        boardPanels[1].gameObject.SetActive(false);
         RectTransform[] shopButtons = Boxes(shopPanel, "PlatformsButton1Ball", "PlatformsButton2Balls", "ChooseButton", "BackToStartButton");
         RectTransform locked = (RectTransform)Ui("LockedPanel", shopPanel.transform).transform;
         RectTransform buy = Boxes(shopPanel, "BuyPanel")[0];
@@ -126,10 +125,9 @@ public class Scene
             "onlyBlueBallsLocked", Ui("OnlyBlueLocked", boostsPanel.transform).transform, "boostsButtonsY", 0, "colorsButtonsY", 100,
             "boostsPriceTexts", Enumerable.Range(0, 6).Select(i => Label("Price" + i, boostsPanel)).ToArray(),
             "boostsQuantityTexts", Enumerable.Range(0, 6).Select(i => Label("Quantity" + i, boostsPanel)).ToArray());
-        foreach (GameObject panel in new[] { gamePanel, overPanel, shopPanel, shop2Panel })
-        {
-            panel.SetActive(false);
-        }
+        // Saved with every panel shown, so that every board wakes with the scene, but for the
+        // game-over panel, which would sound; the first state hides the rest.
+        overPanel.SetActive(false);
 
         // Boards: price, blue balls, and holes as (x, z, radius, ball type).
         var boards = new[]
@@ -154,7 +152,10 @@ public class Scene
                 trigger.GetComponent<Collider>().isTrigger = true;
                 trigger.GetComponent<AudioSource>().clip = scoreClip;
                 trigger.transform.localPosition = new Vector3(hole.x / PlatformSize, 0.5f, hole.z / PlatformSize);
-                trigger.transform.localScale = new Vector3(hole.r * 2 / PlatformSize, 2, hole.r * 2 / PlatformSize);
+                // The ball's unit box touches this square only while the ball's centre lies within
+                // the hole's circle.
+                float side = hole.r * (float)Math.Sqrt(2) - 1;
+                trigger.transform.localScale = new Vector3(side / PlatformSize, 2, side / PlatformSize);
                 Set(trigger.GetComponent<WinChecker>(), "type", hole.type);
             }
             GameObject board = Ui(name, boardPanels[blue ? 1 : 0], index == 0 ? typeof(PrimaryPlatform) : typeof(Platform), typeof(MeshFilter), typeof(MeshRenderer));
@@ -232,8 +233,7 @@ public class Scene
                 Drag(numbers[0], numbers[1], numbers[2], numbers[3]);
                 break;
             case "tap":
-                Touch(TouchPhase.Began, numbers[0], numbers[1], 0, 0);
-                Touch(TouchPhase.Ended, numbers[0], numbers[1], 0, 0);
+                Tap(numbers[0], numbers[1]);
                 break;
             default:
                 MethodInfo button = typeof(UiManager).GetMethod(words[0], BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
@@ -263,6 +263,12 @@ public class Scene
             Touch(TouchPhase.Moved, x0 + dx * i, y0 + dy * i, dx, dy);
         }
         Touch(TouchPhase.Ended, x1, y1, 0, 0);
+    }
+
+    public void Tap(float x, float y)
+    {
+        Touch(TouchPhase.Began, x, y, 0, 0);
+        Touch(TouchPhase.Ended, x, y, 0, 0);
     }
 
     private static void Touch(TouchPhase phase, float x, float y, float dx, float dy)

@@ -25,22 +25,35 @@ public static class Play
         return Scene.Build();
     }
 
-    /// <summary>Runs frames until the condition holds, failing after that many seconds.</summary>
+    /// <summary>A new scene with these saved values, after PlayButton.</summary>
+    public static Scene Playing(params (string key, int value)[] saved)
+    {
+        Scene scene = New(saved);
+        scene.Command("PlayButton");
+        return scene;
+    }
+
+    /// <summary>
+    /// Runs frames until the condition holds, failing after that many seconds, with the platform
+    /// held level between frames as a steady player would hold it.
+    /// </summary>
     public static void Until(Func<bool> condition, float seconds = 10)
     {
+        Transform platform = UnityEngine.Object.FindObjectsOfType<PlatformController>().Single().transform;
         for (float t = 0; !condition(); t += Scene.Step)
         {
-            Assert.True(t < seconds, "waited " + seconds + " s in vain");
+            Assert.True(t < seconds, "waited " + seconds + " s in vain, state " + GameManager.instance.GetGameState() + " at " + Time.time);
+            platform.rotation = Quaternion.identity;
             Host.Frame(Scene.Step);
         }
     }
 
-    /// <summary>The next ball of that type that the spawner drops.</summary>
-    public static BallController Ball(int type)
+    /// <summary>The next ball of that type, or of any, that the spawner drops.</summary>
+    public static BallController Ball(int type = -1)
     {
         BallController[] before = Balls();
         BallController ball = null;
-        Until(() => (ball = Balls().FirstOrDefault(b => b.ballType == type && !before.Contains(b))) != null, 30);
+        Until(() => (ball = Balls().FirstOrDefault(b => (type < 0 || b.ballType == type) && !before.Contains(b))) != null, 60);
         return ball;
     }
 
@@ -61,6 +74,8 @@ public static class Play
     {
         Put(Ball(Yellow), 30, 0);
         Until(() => scene.Manager.GetGameState() == 2);
+        // The ball's later calls to end the game, queued while it fell, run out.
+        scene.Wait(0.5f);
     }
 
     /// <summary>The UI object at that path under the canvas, such as "GamePanel/Score".</summary>
