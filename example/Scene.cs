@@ -172,10 +172,11 @@ public class Scene
 
         GameObject items = Make("Items", world, typeof(ItemSpawner), typeof(AudioSource));
         var itemSpawner = items.GetComponent<ItemSpawner>();
-        Rows(itemSpawner, "spawnTimes", new[] { 0f, 2f, 3f }, new[] { 30f, 1.5f, 2.5f }, new[] { 60f, 1f, 2f });
-        Rows(itemSpawner, "spawnRanges", new[] { 0f, -6f, 6f }, new[] { 30f, -8f, 8f });
-        Rows(itemSpawner, "enemyChances", new[] { 0f, 0.2f }, new[] { 30f, 0.3f });
-        Rows(itemSpawner, "ballsStrength", new[] { 0f, 0.5f }, new[] { 30f, 0.8f });
+        // A table's last row only closes the one before it: past it, the values stay as they were.
+        Rows(itemSpawner, "spawnTimes", new[] { 0f, 2f, 3f }, new[] { 30f, 1.5f, 2.5f }, new[] { 60f, 1f, 2f }, new[] { 600f, 1f, 2f });
+        Rows(itemSpawner, "spawnRanges", new[] { 0f, -6f, 6f }, new[] { 30f, -8f, 8f }, new[] { 600f, -8f, 8f });
+        Rows(itemSpawner, "enemyChances", new[] { 0f, 0.2f }, new[] { 30f, 0.3f }, new[] { 600f, 0.3f });
+        Rows(itemSpawner, "ballsStrength", new[] { 0f, 0.5f }, new[] { 30f, 0.8f }, new[] { 600f, 0.8f });
         Set(itemSpawner, "platform", platform, "ball", ball, "enemyMaterial", Asset<Material>("Red"), "yellowMaterial", Asset<Material>("Yellow"),
             "blueMaterial", Asset<Material>("Blue"), "onlyYellowBallsTimeText", onlyYellow, "onlyBlueBallsTimeText", onlyBlue,
             "stopRedBallsTimeText", stopRed, "ballY", 8f, "timerTest", Label("Timer", gamePanel),

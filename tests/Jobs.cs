@@ -57,8 +57,9 @@ public class Jobs
             BallController ball = Ball();
             Vector3 p = ball.transform.position;
             Assert.Equal(8, p.y);
-            Assert.InRange(p.x, -6, 6);
-            Assert.InRange(p.z, -6, 6);
+            float range = Time.time < 30 ? 6 : 8;
+            Assert.InRange(p.x, -range, range);
+            Assert.InRange(p.z, -range, range);
             Assert.True((p.x - 5) * (p.x - 5) + (p.z - 5) * (p.z - 5) > 4, "a ball dropped into the hole");
             seen.Add(ball);
         }

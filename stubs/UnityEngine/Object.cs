@@ -211,17 +211,23 @@ namespace UnityEngine
         {
             if (activeSelf != value)
             {
+                // OnDisable comes while the objects still count as active, so that a script can
+                // still find its children then.
+                if (!value)
+                {
+                    Disable(Scripts().Where(s => s.enabledNow));
+                }
                 activeSelf = value;
                 SyncTree();
             }
         }
 
         // Brings each script of the subtree in line with its object's activity: Awake (first time
-        // only) for all of them, then OnEnable; OnDisable, with its coroutines stopped, when it
-        // stops being active.
+        // only) for all of them, then OnEnable; OnDisable when it stops being active.
         internal void SyncTree()
         {
-            MonoBehaviour[] scripts = Tree().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
+            MonoBehaviour[] scripts = Scripts().ToArray();
+            Disable(scripts.Where(s => s.enabledNow && !s.gameObject.activeInHierarchy));
             foreach (MonoBehaviour script in scripts)
             {
                 if (script.gameObject.activeInHierarchy && !script.awoken)
@@ -232,17 +238,28 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour script in scripts)
             {
-                bool active = script.gameObject.activeInHierarchy;
-                if (active != script.enabledNow)
+                if (script.gameObject.activeInHierarchy && !script.enabledNow)
                 {
-                    script.enabledNow = active;
-                    if (!active)
-                    {
-                        Host.routines.RemoveAll(r => r.owner == script);
-                    }
-                    Host.Send(script, active ? "OnEnable" : "OnDisable");
+                    script.enabledNow = true;
+                    Host.Send(script, "OnEnable");
                 }
             }
+        }
+
+        /// <summary>Sends OnDisable and stops the scripts' coroutines.</summary>
+        internal static void Disable(IEnumerable<MonoBehaviour> scripts)
+        {
+            foreach (MonoBehaviour script in scripts.ToArray())
+            {
+                script.enabledNow = false;
+                Host.routines.RemoveAll(r => r.owner == script);
+                Host.Send(script, "OnDisable");
+            }
+        }
+
+        internal IEnumerable<MonoBehaviour> Scripts()
+        {
+            return Tree().SelectMany(g => g.components.OfType<MonoBehaviour>());
         }
 
         internal IEnumerable<GameObject> Tree()
