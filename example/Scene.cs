@@ -18,7 +18,6 @@ public class Scene
     private const float PlatformSize = 20;
     private static readonly string[] StateNames = { "start", "playing", "game over", "platform shop", "second shop" };
 
-    public GameObject Root;
     public GameManager Manager;
     public UiManager Buttons;
     public PlatformController GamePlatform;
@@ -32,7 +31,6 @@ public class Scene
         var scene = new Scene();
         GameObject root = Make("Scene", null);
         root.SetActive(false);
-        scene.Root = root;
         Transform world = root.transform;
         GameObject managerObject = Make("GameManager", world);
 
@@ -44,7 +42,6 @@ public class Scene
         Material white = Asset<Material>("White");
         Mesh[] meshes = Enumerable.Range(0, 5).Select(i => Asset<Mesh>("BoardMesh" + i)).ToArray();
         AudioClip click = Asset<AudioClip>("Click");
-        AudioClip error = Asset<AudioClip>("Error");
 
         GameObject platformObject = Make("Platform", world, typeof(PlatformController), typeof(Rigidbody), typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
         platformObject.tag = "Platform";
@@ -186,7 +183,7 @@ public class Scene
         items.SetActive(false);
         diamonds.SetActive(false);
 
-        Set(canvas.GetComponent<UiManager>(), "uiSfx", click, "boostSfx", Asset<AudioClip>("Boost"), "errorSfx", error,
+        Set(canvas.GetComponent<UiManager>(), "uiSfx", click, "boostSfx", Asset<AudioClip>("Boost"), "errorSfx", Asset<AudioClip>("Error"),
             "musicOffSprite", Asset<Sprite>("MusicOff"), "musicOnSprite", Asset<Sprite>("MusicOn"), "musicButton", musicButton,
             "platform", platform, "shopHandler", shopPanel.GetComponent<ShopHandler>(), "shop2Handler", shop2Panel.GetComponent<Shop2Handler>(),
             "chooseButton", shopButtons[2], "platformsPanel", carousel, "newModePanel", overPanels[0], "newPlatformPanel", overPanels[1],
@@ -369,6 +366,7 @@ public class Scene
         return Ui(name, parent.transform, typeof(Text)).GetComponent<Text>();
     }
 
+    /// <summary>Plain UI objects, such as the buttons, each named after the method it calls.</summary>
     private static RectTransform[] Boxes(GameObject panel, params string[] names)
     {
         return names.Select(n => (RectTransform)Ui(n, panel.transform).transform).ToArray();

@@ -157,10 +157,7 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        /// <summary>
-        /// With typeof(RectTransform) among the types the object gets a RectTransform; the other
-        /// types are added as components.
-        /// </summary>
+        /// <summary>With typeof(RectTransform) among the types the object gets a RectTransform.</summary>
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -168,10 +165,6 @@ namespace UnityEngine
             transform.gameObject = this;
             components.Add(transform);
             Host.objects.Add(this);
-            foreach (Type type in types.Where(t => !typeof(Transform).IsAssignableFrom(t)))
-            {
-                AddComponent(type);
-            }
         }
 
         public bool activeInHierarchy
