@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public enum RigidbodyConstraints
     {
-        None = 0,
         FreezePosition = 14
     }
 
