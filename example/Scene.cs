@@ -96,7 +96,7 @@ public class Scene
         var carousel = (RectTransform)Ui("Carousel", shopPanel.transform).transform;
         scene.Carousel = carousel;
         RectTransform[] boardPanels = { (RectTransform)Ui("OneBallBoards", carousel).transform, (RectTransform)Ui("TwoBallBoards", carousel).transform };
-        RectTransform[] shopButtons = Boxes(shopPanel, "PlatformsButton1Ball", "PlatformsButton2Balls", "ChooseButton", "BackToStartButton");
+        RectTransform[] shopButtons = Boxes(shopPanel, "PlatformsButton1Ball", "PlatformsButton2Balls", "ChoosePlatform", "BackToStartButton");
         RectTransform locked = (RectTransform)Ui("LockedPanel", shopPanel.transform).transform;
         RectTransform buy = Boxes(shopPanel, "BuyPanel")[0];
         Set(shopPanel.GetComponent<ShopHandler>(), "platformsPanel", carousel, "buyPanel", buy, "lockedPanel", locked,
@@ -234,9 +234,17 @@ public class Scene
                 Tap(numbers[0], numbers[1]);
                 break;
             default:
+                // A button that the scene holds, named after its method, is pressed only while shown,
+                // as a hidden one, such as a locked board's choose button, cannot be touched.
+                Transform[] objects = Canvas.GetComponentsInChildren<Transform>(true).Where(t => t.name == words[0]).ToArray();
+                if (objects.Length > 0 && !objects.Any(t => t.gameObject.activeInHierarchy))
+                {
+                    throw new ArgumentException(words[0] + " is not shown");
+                }
                 MethodInfo button = typeof(UiManager).GetMethod(words[0], BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                     ?? throw new ArgumentException("no such command: " + words[0]);
                 button.Invoke(Buttons, BindingFlags.DoNotWrapExceptions, null, numbers.Select(n => (object)(int)n).ToArray(), null);
+                Host.RemoveDestroyed();
                 break;
         }
     }
@@ -275,8 +283,8 @@ public class Scene
     }
 
     /// <summary>
-    /// The state, each active UI object with its text, the platform's tilt, the balls and diamonds,
-    /// and the sounds and addresses recorded since the last call.
+    /// The state, each active UI object with its text, the platform's board, colour and tilt, the
+    /// balls and diamonds, and the sounds and addresses recorded since the last call.
     /// </summary>
     public string Screen()
     {
@@ -292,7 +300,8 @@ public class Scene
         if (GamePlatform.gameObject.activeInHierarchy)
         {
             Vector3 tilt = GamePlatform.transform.rotation.eulerAngles;
-            screen.AppendLine(Format("platform: tilt x {0:0.0} z {1:0.0}", Signed(tilt.x), Signed(tilt.z)));
+            screen.AppendLine(Format("platform: {0}, {1}, tilt x {2:0.0} z {3:0.0}", GamePlatform.GetComponent<MeshFilter>().mesh,
+                GamePlatform.GetComponent<MeshRenderer>().material, Signed(tilt.x), Signed(tilt.z)));
         }
         string[] colours = { "red", "yellow", "blue" };
         IEnumerable<string> balls = UnityEngine.Object.FindObjectsOfType<BallController>().Select(b => colours[b.ballType] + " " + b.transform.position);

@@ -179,15 +179,16 @@ public class Jobs
         Lose(scene);
 
         scene.Command("ReplayButton");
+        scene.Command("PlayButton");
         Host.Frame(Scene.Step);
 
-        Assert.Equal(0, scene.Manager.GetGameState());
-        Assert.Equal("4", Text(scene, "StartPanel/BestScore"));
+        Assert.Equal(1, scene.Manager.GetGameState());
         Assert.Empty(Balls());
-        scene.Command("ShopButton");
+        Lose(scene);
         scene.Command("BackToStartButton");
         Assert.Equal(0, scene.Manager.GetGameState());
         Assert.True(Shown(scene, "StartPanel"));
+        Assert.Equal("4", Text(scene, "StartPanel/BestScore"));
     }
 
     [Fact]
@@ -201,6 +202,8 @@ public class Jobs
 
         Assert.Equal(0, PlayerPrefs.GetInt("playMusic", 1));
         Assert.Equal("MusicOff", Ui(scene, "StartPanel/MusicButton").GetComponent<UnityEngine.UI.Image>().sprite.name);
+        Lose(scene);
+        scene.Command("BackToStartButton");
         Assert.Empty(Host.Sounds);
         scene.Command("MusicButton");
         Assert.Equal("MusicOn", Ui(scene, "StartPanel/MusicButton").GetComponent<UnityEngine.UI.Image>().sprite.name);
@@ -216,7 +219,7 @@ public class Jobs
 
         Assert.Equal(3, scene.Manager.GetGameState());
         Assert.Equal(1.5f, Ui(scene, "ShopPanel/Carousel/OneBallBoards/OneBall0").transform.localScale.x);
-        Assert.True(Shown(scene, "ShopPanel/ChooseButton"));
+        Assert.True(Shown(scene, "ShopPanel/ChoosePlatform"));
         Assert.False(Shown(scene, "ShopPanel/PlatformsButton1Ball") || Shown(scene, "ShopPanel/PlatformsButton2Balls"));
         Host.Sounds.Clear();
         scene.Command("drag 200 0 0 0");
@@ -225,7 +228,7 @@ public class Jobs
         Assert.Equal(1.5f, Ui(scene, "ShopPanel/Carousel/OneBallBoards/OneBall1").transform.localScale.x);
         Assert.Equal(1, Ui(scene, "ShopPanel/Carousel/OneBallBoards/OneBall0").transform.localScale.x);
         Assert.Equal("5", Text(scene, "ShopPanel/LockedPanel/Price"));
-        Assert.False(Shown(scene, "ShopPanel/ChooseButton"));
+        Assert.False(Shown(scene, "ShopPanel/ChoosePlatform"));
         Assert.Equal(new[] { "Click" }, Host.Sounds);
 
         scene.Command("BuyPlatform");

@@ -74,8 +74,6 @@ public static class Play
     {
         Put(Ball(Yellow), 30, 0);
         Until(() => scene.Manager.GetGameState() == 2);
-        // The ball's later calls to end the game, queued while it fell, run out.
-        scene.Wait(0.5f);
     }
 
     /// <summary>The UI object at that path under the canvas, such as "GamePanel/Score".</summary>

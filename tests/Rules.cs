@@ -68,14 +68,16 @@ public class Rules
         Swipe(scene);
         Assert.Equal(-10, scene.Carousel.localPosition.x);
         Assert.Equal("5", Text(scene, "ShopPanel/LockedPanel/Price"));
-        Assert.False(Shown(scene, "ShopPanel/ChooseButton"));
+        Assert.False(Shown(scene, "ShopPanel/ChoosePlatform"));
+        Assert.Throws<System.ArgumentException>(() => scene.Command("ChoosePlatform"));
+        Assert.Equal(0, PlayerPrefs.GetInt("currentPlatform"));
 
         // Board 0's best reaches board 1's price: board 1 can be chosen, and board 2 is listed, locked.
         scene = New(("bestScore1_0", 5), ("2BallsModeEnabled", 1));
         scene.Command("ShopButton");
         Assert.True(Shown(scene, "ShopPanel/PlatformsButton1Ball") && Shown(scene, "ShopPanel/PlatformsButton2Balls"));
         Swipe(scene);
-        Assert.True(Shown(scene, "ShopPanel/ChooseButton"));
+        Assert.True(Shown(scene, "ShopPanel/ChoosePlatform"));
         Assert.False(Shown(scene, "ShopPanel/LockedPanel"));
         Swipe(scene);
         Swipe(scene);
@@ -144,6 +146,7 @@ public class Rules
         // But only once.
         PlayerPrefs.SetInt("currentPlatform", 1);
         PlayerPrefs.SetInt("bestScore1_1", 0);
+        scene.Command("SkipNewMode");
         Again(scene);
         End(scene, 12);
         Assert.Equal((true, true, false), Panels(scene));
