@@ -61,7 +61,10 @@ namespace UnityEngine
             return Copy(original, parent, copy => { });
         }
 
-        /// <summary>Removes the object and its children at the end of the frame, or after the delay.</summary>
+        /// <summary>
+        /// Removes the object and its children at the end of the frame, or before the next frame runs
+        /// when called between frames, or after the delay.
+        /// </summary>
         public static void Destroy(Object obj, float t = 0f)
         {
             Host.pendingDestroys.Add(((GameObject)obj, Host.now + t));
