@@ -205,7 +205,7 @@ public class Scene
             "platformPositionInGame", new Vector3(0, 0, 0), "platformPositionOutOfGame", new Vector3(0, -5, 0));
         manager.boostsAmountTexts = boostCounts;
         manager.boostsPrices = new[] { 10, 10, 10, 5, 5, 5 };
-        manager.unlockNewModePlatforms = new[] { 1 };
+        manager.unlockNewModePlatforms = new[] { 2 };
         manager.platformMaterials = colours;
         manager.platformColorPrice = 10;
 

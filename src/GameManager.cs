@@ -320,7 +320,7 @@ public class GameManager : MonoBehaviour
                             // unlockNewModePlatforms is indexed by type - 1, and the length check
                             // guards that index. Two-ball mode is granted once, on reaching the
                             // listed platform.
-                            if (PlayerPrefs.GetInt("2BallsModeEnabled", 0) == 0 && currentPlatformType <= unlockNewModePlatforms.Length && currentPlatform == unlockNewModePlatforms[currentPlatformType - 1])
+                            if (PlayerPrefs.GetInt("2BallsModeEnabled", 0) == 0 && currentPlatformType <= unlockNewModePlatforms.Length && currentPlatform + 1 == unlockNewModePlatforms[currentPlatformType - 1])
                             {
                                 PlayerPrefs.SetInt("2BallsModeEnabled", 1);
                                 newModePanel.gameObject.transform.position = new Vector3(0, 600, 0);

@@ -235,8 +235,12 @@ public class ItemSpawner : MonoBehaviour
                 }
             }
 
-            // A rejected position retries at once, in the same frame, without waiting.
-            if (check) continue;
+            // A rejected position retries in the next frame.
+            if (check)
+            {
+                yield return null;
+                continue;
+            }
 
             else
             {

@@ -178,7 +178,7 @@ public class ShopHandler : MonoBehaviour
         // offset 10 and swipeOutOfRange 2 give -32.
         minSwipeRange = -(platformOffset * (platformsConsideredCount-1)) - swipeOutOfRange;
 
-        targetPosition = platformsPanel.transform.position;
+        targetPosition = platformsPanel.transform.localPosition;
 
         // Needs at least two listed boards, or the index goes negative.
         if (GameManager.instance.shopType != GameManager.instance.currentPlatformType)
@@ -291,7 +291,7 @@ public class ShopHandler : MonoBehaviour
 
                 platformsPanel.localPosition = targetPosition;
                 // Offset 10 and target x -20 give board 2.
-                currentPlatform = Mathf.Clamp(-(int)(targetPosition.x / platformOffset), 0, platformsConsideredCount - 1);
+                currentPlatform = Mathf.Clamp(-Mathf.RoundToInt(targetPosition.x / platformOffset), 0, platformsConsideredCount - 1);
 
                 UpdateResize();
                 UpdateButtons();

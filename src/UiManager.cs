@@ -130,6 +130,7 @@ public class UiManager : MonoBehaviour
                 PlayerPrefs.SetInt("platform" + shopHandler.currentPlatform, 1);
                 PlayerPrefs.SetInt("diamonds", diamonds - plPrice);
                 PlayerPrefs.SetInt("currentPlatform", shopHandler.currentPlatform);
+                PlayerPrefs.SetInt("currentPlatformType", GameManager.instance.shopType);
                 PlayerPrefs.SetInt("currentPlatformChild", 0);
                 GameManager.instance.SetGameState(0);
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 using static Play;
@@ -67,6 +68,15 @@ public class Jobs
         Assert.Equal(new[] { Red, Yellow }, seen.Select(b => b.ballType).Distinct().OrderBy(t => t));
         Playing(("currentPlatformType", 2));
         Ball(Blue);
+
+        // A board whose hole covers the whole drop area: the spawner tries again each frame, and the game goes on.
+        scene = New();
+        scene.Manager.platforms[0][0].holes = new[] { new Platform.Holes { center = Vector3.zero, radius = 9 } };
+        scene.Command("PlayButton");
+        var frames = new Thread(() => scene.Wait(4)) { IsBackground = true };
+        frames.Start();
+        Assert.True(frames.Join(10000), "the spawner froze the game");
+        Assert.Equal((1, 0), (scene.Manager.GetGameState(), Balls().Length));
     }
 
     [Fact]
@@ -238,6 +248,21 @@ public class Jobs
         scene.Command("wait 2");
         scene.Command("ChoosePlatform");
         Assert.Equal((0, 0, 1), (scene.Manager.GetGameState(), PlayerPrefs.GetInt("currentPlatform"), PlayerPrefs.GetInt("currentPlatformType")));
+
+        // On a canvas off the world's origin, with a two-ball board current, a board set a hair short of
+        // its place: the carousel keeps its height, the board snapped to is the one shown, and buying it
+        // selects it with its type.
+        scene = New(("diamonds", 20), ("2BallsModeEnabled", 1), ("currentPlatformType", 2));
+        scene.Canvas.position = new Vector3(0, 5, 0);
+        Ui(scene, "ShopPanel/Carousel/OneBallBoards/OneBall1").transform.localPosition = new Vector3(9.9999f, 0, 0);
+        scene.Command("ShopButton");
+        scene.Command("PlatformsButton1Ball");
+        scene.Command("drag 200 0 0 0");
+        scene.Command("wait 2");
+        Assert.Equal((0f, 0f), (scene.Carousel.localPosition.y, scene.Carousel.localPosition.z));
+        Assert.False(Shown(scene, "ShopPanel/ChoosePlatform"));
+        scene.Command("BuyPlatform");
+        Assert.Equal((1, 1), (PlayerPrefs.GetInt("currentPlatform"), PlayerPrefs.GetInt("currentPlatformType")));
     }
 
     [Fact]

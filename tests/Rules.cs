@@ -135,7 +135,7 @@ public class Rules
         Assert.Equal((2, 2), (Position(scene, "NewRecordPanel"), Position(scene, "NewPlatformPanel")));
         Assert.Equal((1, 0), (PlayerPrefs.GetInt("currentPlatform"), PlayerPrefs.GetInt("2BallsModeEnabled")));
 
-        // On board 1, the listed one, crossing board 2's price also grants two-ball mode.
+        // Reaching board 2, the listed one, also grants two-ball mode.
         Again(scene);
         End(scene, 12);
         Assert.Equal((true, true, true), Panels(scene));
