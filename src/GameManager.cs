@@ -15,7 +15,7 @@ public class GameManager : MonoBehaviour
         public const int GAME = 1;
     }
     
-    [HeaderAttribute("Objects")]
+    [Header("Objects")]
     [SerializeField] private PlatformController platform;
     [SerializeField] private ItemSpawner items;
     [SerializeField] private DiamondSpawner diamonds;
@@ -26,44 +26,44 @@ public class GameManager : MonoBehaviour
     [SerializeField] private Transform lightsAndCollidersParent;
     [SerializeField] private UiManager uiManager;
     
-    [HeaderAttribute("Panels")]
+    [Header("Panels")]
     [SerializeField] private GameObject startPanel;
     [SerializeField] private GameObject gamePanel;
     [SerializeField] private GameObject gameOverPanel;
     [SerializeField] private GameObject shopPanel;
     [SerializeField] private GameObject shop2Panel;
     
-    [HeaderAttribute("Start Texts")]
+    [Header("Start Texts")]
     [SerializeField] private Text bestScoreStartText;
     [SerializeField] private Text diamondsStartText;
 
-    [HeaderAttribute("In-Game Texts")]
+    [Header("In-Game Texts")]
     [SerializeField] private Text scoreInGameText;
     [SerializeField] private Text diamondsInGameText;
 
-    [HeaderAttribute("Game Over Texts & Buttons")]
+    [Header("Game Over Texts & Buttons")]
     [SerializeField] private Text scoreOverText;
     [SerializeField] private Text bestScoreOverText;
     [SerializeField] private Text gainedDiamondsOverText;
     [SerializeField] private Text totalDiamondsOverText;
     [SerializeField] private RectTransform replayButton;
     
-    [HeaderAttribute("In-Game Boosts Texts")]
+    [Header("In-Game Boosts Texts")]
     [SerializeField] private Text onlyYellowBallsTimeText;
     [SerializeField] private Text onlyBlueBallsTimeText;
     [SerializeField] private Text stopRedBallsTimeText;
     public Text[] boostsAmountTexts;
 
-    [HeaderAttribute("Game Over Panels")]
+    [Header("Game Over Panels")]
     [SerializeField] private RectTransform newModePanel;
     [SerializeField] private RectTransform newPlatformPanel;
     [SerializeField] private RectTransform newRecordPanel;
 
-    [HeaderAttribute("Others")]
+    [Header("Others")]
     [SerializeField] private int scoreToExtraDiamond = 10;
     [SerializeField] private float durationOfAddingExtraDiamonds = 1;
     
-    [HeaderAttribute("Shop Buttons")]
+    [Header("Shop Buttons")]
     [SerializeField] private RectTransform shop1BallButton;
     [SerializeField] private RectTransform shop2BallsButton;
 
@@ -255,8 +255,7 @@ public class GameManager : MonoBehaviour
                     onlyYellowBallsTimeText.text = "30s";
                     onlyBlueBallsTimeText.text = "30s";
                     stopRedBallsTimeText.text = "30s";
-                    int lenghtB = boostsAmountTexts.Length;
-                    for (int i = 0; i < lenghtB; i++)
+                    for (int i = 0; i < boostsAmountTexts.Length; i++)
                     {
                         boostsAmountTexts[i].text = PlayerPrefs.GetInt("boost" + i, 0).ToString();
                     }
@@ -289,9 +288,9 @@ public class GameManager : MonoBehaviour
 
                     int totalDiamonds = PlayerPrefs.GetInt("diamonds", 0) + diamondsInGame;
 
-                    // Integer division already floors the result. With 10 score per diamond, a
-                    // score of 37 gives 3 extra.
-                    int additionalDiamonds = Mathf.FloorToInt(score / scoreToExtraDiamond);
+                    // Integer division floors the result. With 10 score per diamond, a score of 37
+                    // gives 3 extra.
+                    int additionalDiamonds = score / scoreToExtraDiamond;
 
                     int sum = totalDiamonds + additionalDiamonds;
 
@@ -405,19 +404,19 @@ public class GameManager : MonoBehaviour
         // Run diamonds 4 with extra 3 count from 4 up to 7.
         int target = diamondsInGame + extra;
 
-        int target2 = total + extra;
+        int totalTarget = total + extra;
         
         for (float timer = 0; timer < durationOfAddingExtraDiamonds; timer += Time.deltaTime)
         {
             float progress = timer / durationOfAddingExtraDiamonds;
             gainedDiamondsOverText.text = ((int)Mathf.Lerp(diamondsInGame, target, progress)).ToString();
-            totalDiamondsOverText.text = "TOTAL: " + ((int)Mathf.Lerp(total, target2, progress)).ToString();
+            totalDiamondsOverText.text = "TOTAL: " + ((int)Mathf.Lerp(total, totalTarget, progress)).ToString();
                 
             yield return null;
         }
 
         // The loop stops before progress reaches 1, so the final values are set explicitly.
         gainedDiamondsOverText.text = target.ToString();
-        totalDiamondsOverText.text = "TOTAL: " + target2.ToString();
+        totalDiamondsOverText.text = "TOTAL: " + totalTarget.ToString();
     }
 }
