@@ -39,7 +39,7 @@ public class BallController : MonoBehaviour
     {
         // Everything below runs only in state 1 (playing); the start, game-over and shop states
         // ignore falling and taps.
-        if (GameManager.instance.GetGameState() == 1)
+        if (GameManager.instance.GetGameState() == GameManager.GameState.GAME)
         {
             //Ball below the platform
             if (!Physics.Raycast(new Ray(transform.position, Vector3.down)) && transform.position.y < platform.transform.position.y - 9)
@@ -102,7 +102,7 @@ public class BallController : MonoBehaviour
     {
         // isHit is never cleared, so each ball tilts the platform on its first platform contact
         // only.
-        if (GameManager.instance.GetGameState() == 1 && col.gameObject.tag.Equals("Platform") && !isHit)
+        if (GameManager.instance.GetGameState() == GameManager.GameState.GAME && col.gameObject.tag.Equals("Platform") && !isHit)
         {
             isHit = true;
             if (PlayerPrefs.GetInt("playMusic", 1) == 1)

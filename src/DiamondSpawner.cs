@@ -49,7 +49,7 @@ public class DiamondSpawner : MonoBehaviour
         // The first diamond waits a random 5 to 10 seconds by default, and each later one waits
         // the same again.
         yield return new WaitForSeconds(Random.Range(minTime, maxTime));
-        while (GameManager.instance.GetGameState() == 1)
+        while (GameManager.instance.GetGameState() == GameManager.GameState.GAME)
         {
             DiamondPosition();
             // Once placement has failed maxDiamondPlaceTries times, no diamond spawns this cycle.

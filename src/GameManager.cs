@@ -240,7 +240,7 @@ public class GameManager : MonoBehaviour
                     destroyMode = false;
                     ballStrengthFloat = 0;
                     break;
-                case 1:
+                case GameState.GAME:
                     platform.transform.position = platformPositionInGame;
                     startPanel.SetActive(false);
                     gamePanel.SetActive(true);

@@ -68,7 +68,7 @@ public class UiManager : MonoBehaviour
         {
             GetComponent<AudioSource>().PlayOneShot(uiSfx);
         }
-        GameManager.instance.SetGameState(1);
+        GameManager.instance.SetGameState(GameManager.GameState.GAME);
     }
 
     public void RateButton()
