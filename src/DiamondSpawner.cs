@@ -74,15 +74,15 @@ public class DiamondSpawner : MonoBehaviour
             pos = new Vector3(Random.Range(minRange, maxRange), diamondY, Random.Range(minRange, maxRange));
             Vector3 posOnPlane = new Vector3(pos.x, 0, pos.z);
 
-            foreach (var z in holes)
+            foreach (var hole in holes)
             {
-                Vector3 holeCenterOnPlane = new Vector3(z.center.x, 0, z.center.z);
+                Vector3 holeCenterOnPlane = new Vector3(hole.center.x, 0, hole.center.z);
 
                 float distanceSquared = (posOnPlane - holeCenterOnPlane).sqrMagnitude;
 
                 // Comparing squared distances avoids a square root. With a radius of 2, a point
                 // 1.5 units from the centre (2.25 squared, against 4) counts as inside.
-                if (distanceSquared <= z.radius * z.radius)
+                if (distanceSquared <= hole.radius * hole.radius)
                 {
                     overlapsHole = true;
                     break;

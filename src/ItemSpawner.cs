@@ -214,7 +214,7 @@ public class ItemSpawner : MonoBehaviour
         // The loop ends when the state leaves GAME, and only another OnEnable starts a new run.
         while (GameManager.instance.GetGameState() == GameManager.GameState.GAME)
         {
-            bool check = false;
+            bool overlapsHole = false;
 
             // X and Z offsets come from the same range around the platform, and Y is fixed at
             // ballY.
@@ -230,13 +230,13 @@ public class ItemSpawner : MonoBehaviour
 
                 if ((ballPos - holeWorldPos).sqrMagnitude <= hole.radius * hole.radius)
                 {
-                    check = true;
+                    overlapsHole = true;
                     break;
                 }
             }
 
             // A rejected position retries in the next frame.
-            if (check)
+            if (overlapsHole)
             {
                 yield return null;
                 continue;

@@ -15,7 +15,7 @@ public class PlatformController : MonoBehaviour
     Touch touch;
 
     Vector3 currentRotation;
-    Vector3 torque;
+    Vector3 targetRotation;
 
     float xDeltaTouch;
     float yDeltaTouch;
@@ -24,7 +24,7 @@ public class PlatformController : MonoBehaviour
     {
         rb = GetComponent<Rigidbody>();
 
-        torque = Vector3.zero;
+        targetRotation = Vector3.zero;
     }
     /// <summary>
     /// Only the first touch tilts the board, and only during GAME.
@@ -63,9 +63,8 @@ public class PlatformController : MonoBehaviour
 
                     )
                 {
-                    // torque holds target Euler angles, not a torque. An axis whose check fails
-                    // keeps last frame's value.
-                    torque.x = currentRotation.x + yDeltaTouch * rotationSpeed * Time.deltaTime;
+                    // An axis whose check fails keeps last frame's value.
+                    targetRotation.x = currentRotation.x + yDeltaTouch * rotationSpeed * Time.deltaTime;
                 }
 
                 if ( WithinRange(currentRotation.z, 0f, maxRotation)        ||    
@@ -75,12 +74,12 @@ public class PlatformController : MonoBehaviour
                     ((WithinRange(currentRotation.z, 180f, 360f-maxRotation))   && xDeltaTouch < 0f)
                 )
                 {
-                    torque.z = currentRotation.z + (-xDeltaTouch) * rotationSpeed * Time.deltaTime;
+                    targetRotation.z = currentRotation.z + (-xDeltaTouch) * rotationSpeed * Time.deltaTime;
                 }
 
                 
 
-                rb.MoveRotation(Quaternion.Euler(torque));
+                rb.MoveRotation(Quaternion.Euler(targetRotation));
                 
             }
         }

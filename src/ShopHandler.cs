@@ -63,11 +63,11 @@ public class ShopHandler : MonoBehaviour
     float touchStartTime;
     float swipeVelocity;
     float progress;
-    float progress2;
+    float glideSpeedFactor;
     float shrink;
     float expand;
     float translation;
-    float maxTranslation;
+    float clampedPositionX;
     float minSwipeRange;
     float lightOff;
     float lightOn;
@@ -213,11 +213,11 @@ public class ShopHandler : MonoBehaviour
                 if (touch.phase == TouchPhase.Moved)
                 {
                     translation = touch.deltaPosition.x * swipeSpeed;
-                    maxTranslation = Mathf.Clamp(platformsPanel.transform.localPosition.x + translation, minSwipeRange, swipeOutOfRange);
+                    clampedPositionX = Mathf.Clamp(platformsPanel.transform.localPosition.x + translation, minSwipeRange, swipeOutOfRange);
 
                     // A drag step that would reach either bound is dropped whole rather than
                     // clamped.
-                    if (maxTranslation > minSwipeRange && maxTranslation < swipeOutOfRange)
+                    if (clampedPositionX > minSwipeRange && clampedPositionX < swipeOutOfRange)
                     {
                         platformsPanel.Translate(translation, 0, 0);
                         Resizer();
@@ -254,12 +254,12 @@ public class ShopHandler : MonoBehaviour
             // The speed factor falls as the remaining distance shrinks relative to the release
             // velocity, never below velocityMinSpeed. With 20 left, velocity 40 and velocitySpeed
             // 2, it is 1.
-            progress2 = Mathf.Clamp(Mathf.Abs((platformsPanel.transform.localPosition.x - targetPosition.x) / swipeVelocity) * 
+            glideSpeedFactor = Mathf.Clamp(Mathf.Abs((platformsPanel.transform.localPosition.x - targetPosition.x) / swipeVelocity) * 
                                         velocitySpeed, velocityMinSpeed, 1f);
             if ((platformsPanel.localPosition - targetPosition).sqrMagnitude > 0.001f)
             {
                 platformsPanel.localPosition = Vector3.MoveTowards(platformsPanel.transform.localPosition,
-                                                    targetPosition, Time.deltaTime * snapSpeed * progress2);
+                                                    targetPosition, Time.deltaTime * snapSpeed * glideSpeedFactor);
                 Resizer();
             }
 
@@ -354,21 +354,20 @@ public class ShopHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// toShrink is true for excluded indices, which keep their size. All other boards go to
-    /// minScale with their lights off.
+    /// Excluded indices keep their size. All other boards go to minScale with their lights off.
     /// </summary>
     void MinimizeAll(int[] exclude)
     {
         for (int i = 0; i < platformsConsideredCount; ++i)
         {
-            bool toShrink = false;
+            bool excluded = false;
 
             foreach (int j in exclude)
             {
-                if (i == j) { toShrink = true; break; }
+                if (i == j) { excluded = true; break; }
             }
 
-            if (!toShrink)
+            if (!excluded)
             {
                 platformsConsidered[i].transform.localScale = minScale;
 

@@ -9,7 +9,7 @@ public class WinChecker : MonoBehaviour
 
 
     private AudioSource audioSource;
-    private int platformType = 0;
+    private int acceptedBallType = 0;
 
     private void Start()
     {
@@ -25,18 +25,18 @@ public class WinChecker : MonoBehaviour
         // otherwise every hole accepts type 1.
         if (GameManager.instance.platforms[0][GameManager.instance.currentPlatform].spawnBlueBalls)
         {
-            platformType = type;
+            acceptedBallType = type;
         }
         else
         {
-            platformType = 1;
+            acceptedBallType = 1;
         }
 
         BallController b = col.GetComponent<BallController>();
 
         if (b != null)
         {
-            if (b.ballType != platformType)
+            if (b.ballType != acceptedBallType)
             {
                 StartCoroutine(GameOverCoroutine(b));
             }
