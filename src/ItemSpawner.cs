@@ -140,20 +140,15 @@ public class ItemSpawner : MonoBehaviour
             }
 
 
-            int j = 0;
-            int k = 0;
-            int l = 0;
-            int m = 0;
-
             // Picks entry i with timeFromStart[i] <= timer < timeFromStart[i+1], so entries must
             // be sorted ascending. With times 0, 30 and 60, a timer of 45 picks entry 1. For the
-            // last entry, j clamps to i and the range is empty, so past the last threshold the
+            // last entry, next clamps to i and the range is empty, so past the last threshold the
             // previous match's values stay.
             for (int i = 0; i < spawnTimes.Length; ++i)
             {
-                j = Mathf.Clamp(i + 1, 0, spawnTimes.Length - 1);
+                int next = Mathf.Clamp(i + 1, 0, spawnTimes.Length - 1);
                 if ( gameTimer >= spawnTimes[i].timeFromStart && 
-                     gameTimer <  spawnTimes[j].timeFromStart)
+                     gameTimer <  spawnTimes[next].timeFromStart)
                 {
                     // spawningTimeChanger scales both ends of the delay, so values below 1 spawn
                     // faster.
@@ -165,9 +160,9 @@ public class ItemSpawner : MonoBehaviour
 
             for (int i = 0; i < spawnRanges.Length; ++i)
             {
-                k = Mathf.Clamp(i + 1, 0, spawnRanges.Length - 1);
+                int next = Mathf.Clamp(i + 1, 0, spawnRanges.Length - 1);
                 if ( gameTimer >= spawnRanges[i].timeFromStart && 
-                     gameTimer <  spawnRanges[k].timeFromStart)
+                     gameTimer <  spawnRanges[next].timeFromStart)
                 {
                     minRangeFloat = spawnRanges[i].minRange;
                     maxRangeFloat = spawnRanges[i].maxRange;
@@ -177,9 +172,9 @@ public class ItemSpawner : MonoBehaviour
 
             for (int i = 0; i < enemyChances.Length; ++i)
             {
-                l = Mathf.Clamp(i + 1, 0, enemyChances.Length - 1);
+                int next = Mathf.Clamp(i + 1, 0, enemyChances.Length - 1);
                 if ( gameTimer >= enemyChances[i].timeFromStart && 
-                     gameTimer <  enemyChances[l].timeFromStart)
+                     gameTimer <  enemyChances[next].timeFromStart)
                 {
                     enemyChanceFloat = enemyChances[i].enemyChance;
                     break;
@@ -188,9 +183,9 @@ public class ItemSpawner : MonoBehaviour
 
             for (int i = 0; i < ballsStrength.Length; ++i)
             {
-                m = Mathf.Clamp(i + 1, 0, ballsStrength.Length - 1);
+                int next = Mathf.Clamp(i + 1, 0, ballsStrength.Length - 1);
                 if ( gameTimer >= ballsStrength[i].timeFromStart && 
-                     gameTimer <  ballsStrength[m].timeFromStart)
+                     gameTimer <  ballsStrength[next].timeFromStart)
                 {
                     GameManager.instance.ballStrengthFloat = ballsStrength[i].strength * GameManager.instance.weightChanger;
                     break;

@@ -438,26 +438,26 @@ public class ShopHandler : MonoBehaviour
     /// </summary>
     Platform GetClosest(Platform[] objects)
    {
-        Platform tMin = null;
+        Platform closest = null;
 
         float minDist = Mathf.Infinity;
 
         Vector3 currentPos = mainCamera.transform.position;
 
-        foreach (Platform t in objects)
+        foreach (Platform platform in objects)
         {
-            Vector3 dist = t.transform.position - currentPos;
+            Vector3 dist = platform.transform.position - currentPos;
 
             float curDist = dist.sqrMagnitude;
 
-            if (curDist < (minDist))
+            if (curDist < minDist)
             {
                 minDist = curDist;
 
-                tMin = t;
+                closest = platform;
             }
         }
 
-        return tMin;
+        return closest;
     }
 }
